@@ -41,7 +41,6 @@ using Lantedor.Synergis.Common.Interfaces.DatastoreProxy;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.Entities;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.EventArgs;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.Workflows;
-using Lantedor.Synergis.Common.Interfaces.Pages;
 using Lantedor.Synergis.Common.Interfaces.Services;
 using Lantedor.Synergis.Configuration.ApplicationSettings;
 using Lantedor.Synergis.Configuration.Sections;

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lantedor.Epsilon.Common.Interfaces.Tiling;
-using Lantedor.Sdk.Avalon.Modules.ElementCards;
-using Lantedor.Synergis.Common.Interfaces.ApplicationLog;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy;
 using Lantedor.Synergis.Common.Interfaces.Services;
 using Lantedor.Synergis.Common.Interfaces.Tiles;
 using Lantedor.Workspace;
 using Lantedor.Workspace.Commands;
-using Lantedor.Workspace.Modules.Management;
 using Lantedor.Workspace.Monitors;
 using Lantedor.Workspace.Pages;
 

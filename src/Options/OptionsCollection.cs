@@ -19,7 +19,6 @@ namespace Lantedor.Platform.Workspace.Options {
     using Lantedor.Synergis.Common.Interfaces.Services;
     using Lantedor.Synergis.Windows.Data.CommandLine;
     using Lantedor.Windows.Controls.Options;
-    using Lantedor.Windows.Data.Options;
     using Lantedor.Workspace;
     using Lantedor.Workspace.Interfaces.Options;
     using Lantedor.Workspace.Options;
