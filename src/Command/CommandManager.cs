@@ -25,7 +25,7 @@ namespace Lantedor.Platform.Workspace.Command
     /// <summary>
     /// Coordinates command handlers and fires command actions.
     /// </summary>
-    public class CommandManager : Lantedor.Workspace.Commands.CommandManager
+    public class CommandManager : Lantedor.Workspace.Commands.CommandManager, Epsilon.Common.Interfaces.Commands.ICommandManager
     {
         #region Private Members
 
@@ -138,7 +138,7 @@ namespace Lantedor.Platform.Workspace.Command
         public void DispatchCommand(Guid commandId, object param)
         {
             // In a local context every command id is passed to ExecuteCommand. In a remote context
-            // an unknown id or a local-only command does nothing here.
+            // an unknown id does nothing here, and a local-only command is executed locally.
             if (!m_context.IsLocal)
             {
                 IWorkspaceCommand command;
@@ -167,11 +167,9 @@ namespace Lantedor.Platform.Workspace.Command
                     return;
                 }
             }
-            else
-            {
-                // Execute locally.
-                ExecuteCommand(commandId, param);
-            }
+
+            // Execute locally.
+            ExecuteCommand(commandId, param);
         }
 
         /// <summary>

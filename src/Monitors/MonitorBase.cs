@@ -95,9 +95,8 @@ namespace Lantedor.Platform.Workspace.Monitors
 
                 foreach (var page in pages)
                 {
-                    // A direct cast throws for pages that do not implement the Epsilon page
-                    // interface, so the null check only guards null entries.
-                    var epsilonPage = (Epsilon.Common.Interfaces.Pages.IPage)page;
+                    // Pages that do not implement the Epsilon page interface are skipped.
+                    var epsilonPage = page as Epsilon.Common.Interfaces.Pages.IPage;
                     if (epsilonPage != null && epsilonPage.IsConnected)
                     {
                         epsilonPage.Close(true);
