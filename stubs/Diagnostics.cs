@@ -342,17 +342,6 @@ namespace Lantedor.IO
     {
         private static readonly Dictionary<string, Func<string>> s_extraInformation = new Dictionary<string, Func<string>>();
 
-        public static IDictionary<string, string> ExtraInformation
-        {
-            get
-            {
-                lock (s_extraInformation)
-                {
-                    return s_extraInformation.ToDictionary(x => x.Key, x => x.Value());
-                }
-            }
-        }
-
         public static void AddExtraInformation(string key, string name, string value, string category)
         {
             AddExtraInformation(key, name, () => value, category);

@@ -41,21 +41,13 @@ namespace Lantedor.Workspace
     }
 
     /// <summary>
-    /// The services offered to the workspace's parts, by type.
+    /// The services offered to the workspace's parts: no service of the maker's is had here.
     /// </summary>
     public class WorkspaceServices : IWorkspaceServices
     {
-        private readonly Dictionary<Type, object> m_services = new Dictionary<Type, object>();
-
-        public void Add<T>(T service) where T : class
-        {
-            m_services[typeof(T)] = service;
-        }
-
         public T Get<T>() where T : class
         {
-            m_services.TryGetValue(typeof(T), out object service);
-            return service as T;
+            return null;
         }
     }
 

@@ -75,6 +75,18 @@ namespace Lantedor.Platform.Workspace.Tests
         }
 
         [Fact]
+        public void EntityPrivilegeNeedsAUserThenComesFromTheDirectory()
+        {
+            var door = Guid.NewGuid();
+            Security.GrantInPartition(Privilege.ViewDoors, door);
+            Assert.True(Manager.HasPrivilege(door, Privilege.ViewDoors));
+            Assert.False(Manager.HasPrivilege(door, Privilege.AddDoors));
+
+            m_workspace.Directory.LogOff();
+            Assert.False(Manager.HasPrivilege(door, Privilege.ViewDoors));
+        }
+
+        [Fact]
         public void EntityCreationNeedsAccessThenAnAllowedTypeThenItsPrivilege()
         {
             Assert.False(Manager.IsEntityCreationEnabled(EntityType.Door));
