@@ -205,9 +205,11 @@ namespace Lantedor.Synergis.Windows.Data.CommandLine
     {
         public DefaultCommandLineArguments(IEnumerable<string> args)
         {
-            var values = args.Where(x => x.StartsWith("/"))
-                .Select(x => x.Substring(1).Split(new[] { ':' }, 2))
-                .ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : bool.TrueString, StringComparer.OrdinalIgnoreCase);
+            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var pair in args.Where(x => x.StartsWith("/")).Select(x => x.Substring(1).Split(new[] { ':' }, 2)))
+            {
+                values[pair[0]] = pair.Length > 1 ? pair[1] : bool.TrueString;
+            }
 
             bool? Flag(string name) => values.TryGetValue(name, out string value) ? bool.Parse(value) : (bool?)null;
 
