@@ -122,7 +122,7 @@ namespace Lantedor.Workspace
 
         public ITaskExtension RootTaskExtension { get; private set; }
 
-        public string ApplicationName => Application.Current?.GetType().Assembly.GetName().Name ?? GetType().Name;
+        public string ApplicationName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? GetType().Name;
 
         public Guid ApplicationGuid { get; set; }
 
