@@ -4,7 +4,6 @@
 // registered with it.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Lantedor.Diagnostics.Performance;
 using Lantedor.HealthMonitoring.Providers;
 using Lantedor.Synergis.Common.Enumerations;
@@ -20,18 +19,12 @@ namespace Lantedor.HealthMonitoring
 
     public class EventSourceInformation
     {
+        /// <summary>
+        /// No health monitoring interconnect runs here: the observer is not kept.
+        /// </summary>
         public EventSourceInformation(EventSourceType type, string machineName, Guid applicationGuid)
         {
-            Type = type;
-            MachineName = machineName;
-            ApplicationGuid = applicationGuid;
         }
-
-        public EventSourceType Type { get; private set; }
-
-        public string MachineName { get; private set; }
-
-        public Guid ApplicationGuid { get; private set; }
     }
 
     public static class HealthMonitoringContext
@@ -60,8 +53,6 @@ namespace Lantedor.HealthMonitoring
 
         public static HealthMonitoringSession SingleInstance { get; } = new HealthMonitoringSession();
 
-        public IDatastoreProxy Proxy { get; private set; }
-
         public static HealthMonitoringSession Open(Guid identifier)
         {
             lock (s_sessions)
@@ -75,9 +66,11 @@ namespace Lantedor.HealthMonitoring
             }
         }
 
+        /// <summary>
+        /// The in-memory directory holds no health monitoring policy to apply.
+        /// </summary>
         public void ApplyPolicy(IDatastoreProxy proxy)
         {
-            Proxy = proxy;
         }
 
         public void Register(IProxyConnectionStatusProvider provider, int priority)
@@ -128,7 +121,6 @@ namespace Lantedor.HealthMonitoring.Providers
             ApplicationType = applicationType;
             ApplicationGuid = applicationGuid;
             MachineName = machineName;
-            Observer = observer;
         }
 
         public ApplicationType ApplicationType { get; private set; }
@@ -136,8 +128,6 @@ namespace Lantedor.HealthMonitoring.Providers
         public Guid ApplicationGuid { get; private set; }
 
         public string MachineName { get; private set; }
-
-        public EventSourceInformation Observer { get; private set; }
     }
 
     /// <summary>
@@ -147,10 +137,7 @@ namespace Lantedor.HealthMonitoring.Providers
     {
         public ProxyBasedReferenceTimeProvider(IDatastoreProxy proxy)
         {
-            Proxy = proxy;
         }
-
-        public IDatastoreProxy Proxy { get; private set; }
 
         public DateTime GetReferenceTime()
         {
@@ -201,48 +188,27 @@ namespace Lantedor.Diagnostics.Logging
     {
         public DebugMethodAttributeWrapper(Func<T, string> displayName, Func<T, string> description, Func<T, bool> isHidden, Func<T, bool> isSecured)
         {
-            DisplayName = displayName;
-            Description = description;
-            IsHidden = isHidden;
-            IsSecured = isSecured;
         }
-
-        public Func<T, string> DisplayName { get; private set; }
-
-        public Func<T, string> Description { get; private set; }
-
-        public Func<T, bool> IsHidden { get; private set; }
-
-        public Func<T, bool> IsSecured { get; private set; }
     }
 
     public class UserCommandAttributeWrapper<T>
     {
         public UserCommandAttributeWrapper(Func<T, string> category)
         {
-            Category = category;
         }
-
-        public Func<T, string> Category { get; private set; }
     }
 
     /// <summary>
-    /// Knows which attributes mark debug methods and user commands.
+    /// No debug console lists debug methods and user commands here: registrations are not kept.
     /// </summary>
     public static class DebugMethodHelper
     {
-        public static Dictionary<Type, object> DebugMethodAttributes { get; } = new Dictionary<Type, object>();
-
-        public static Dictionary<Type, object> UserCommandAttributes { get; } = new Dictionary<Type, object>();
-
         public static void RegisterDebugMethodAttribute<T>(Type attributeType, DebugMethodAttributeWrapper<T> wrapper)
         {
-            DebugMethodAttributes[attributeType] = wrapper;
         }
 
         public static void RegisterUserCommandAttribute<T>(Type attributeType, UserCommandAttributeWrapper<T> wrapper)
         {
-            UserCommandAttributes[attributeType] = wrapper;
         }
     }
 
@@ -276,10 +242,7 @@ namespace Lantedor.Sdk
     {
         public Engine(IDatastoreProxy proxy, bool shared, object options)
         {
-            Proxy = proxy;
         }
-
-        public IDatastoreProxy Proxy { get; private set; }
 
         public bool ViewLocalUpdatesAsRemote { get; set; }
     }
@@ -336,34 +299,21 @@ namespace Lantedor.Windows.Data.Diagnostics
 namespace Lantedor.IO
 {
     /// <summary>
-    /// Extra information written with the application's log.
+    /// Extra information written with the application's log. No log file is written here: the
+    /// information is not kept.
     /// </summary>
     public static class GlogFile
     {
-        private static readonly Dictionary<string, Func<string>> s_extraInformation = new Dictionary<string, Func<string>>();
-
         public static void AddExtraInformation(string key, string name, string value, string category)
         {
-            AddExtraInformation(key, name, () => value, category);
         }
 
         public static void AddExtraInformation(string key, string name, Func<string> value, string category)
         {
-            lock (s_extraInformation)
-            {
-                s_extraInformation[key] = value;
-            }
         }
 
         public static void ClearExtraInformationByKeyPrefix(string prefix)
         {
-            lock (s_extraInformation)
-            {
-                foreach (var key in s_extraInformation.Keys.Where(x => x.StartsWith(prefix, StringComparison.Ordinal)).ToList())
-                {
-                    s_extraInformation.Remove(key);
-                }
-            }
         }
     }
 }
@@ -379,11 +329,11 @@ namespace Lantedor.ServiceModel.Publishing
 {
     public static class GlobalServiceHost
     {
-        public static Core.ServiceHost Current { get; private set; }
-
+        /// <summary>
+        /// No service is published here: the host is not kept.
+        /// </summary>
         public static void SetServiceHost(Core.ServiceHost serviceHost)
         {
-            Current = serviceHost;
         }
     }
 }

@@ -42,10 +42,7 @@ namespace Lantedor.Sentinel.DSProxy
         public DirectoryProxyException(SystemError error)
             : base(error?.ExceptionMessage, error?.Origin)
         {
-            Error = error;
         }
-
-        public SystemError Error { get; private set; }
     }
 
     /// <summary>
@@ -412,11 +409,11 @@ namespace Lantedor.Sentinel.DSProxy
 
     public class FileCacheManager : IWFFileCacheManager
     {
-        public EventHandler<TilePluginDownloadEventArgs> TilePluginDownloadCallback { get; private set; }
-
+        /// <summary>
+        /// The in-memory directory serves no tile plugin files, so it never asks.
+        /// </summary>
         public void SetTilePluginDownloadCallback(EventHandler<TilePluginDownloadEventArgs> callback)
         {
-            TilePluginDownloadCallback = callback;
         }
     }
 

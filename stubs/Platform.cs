@@ -56,29 +56,18 @@ namespace Lantedor.Platform.Windows.Data.ContextualActions
     /// <summary>
     /// A contextual action that runs a workspace command.
     /// </summary>
+    /// <remarks>No contextual action menu is drawn here: the contexts, priority and group are not kept.</remarks>
     public class WorkspaceCommandContextualAction : IContextualAction
     {
         public WorkspaceCommandContextualAction(Guid commandId, string supportedContexts, int priority, string group)
         {
             Id = commandId;
-            SupportedContexts = supportedContexts;
-            Priority = priority;
-            Group = group;
         }
 
         public Guid Id { get; private set; }
 
-        public string SupportedContexts { get; private set; }
-
-        public int Priority { get; private set; }
-
-        public string Group { get; private set; }
-
-        public Epsilon.Common.Interfaces.Workspace.IWorkspace Workspace { get; private set; }
-
         public void Initialize(Epsilon.Common.Interfaces.Workspace.IWorkspace workspace)
         {
-            Workspace = workspace;
         }
     }
 }
@@ -116,14 +105,11 @@ namespace Lantedor.Platform.Common.Core.Diagnostics
 {
     public static class EntityDebuggingUtils
     {
-        public static Func<object, Guid, bool, string> DebugDisplay { get; private set; }
-
-        public static object DebugProxy { get; private set; }
-
+        /// <summary>
+        /// No entity debugger runs here: nothing asks for the display.
+        /// </summary>
         public static void SetDebugProxy(object proxy, Func<object, Guid, bool, string> debugDisplay, bool detailed)
         {
-            DebugProxy = proxy;
-            DebugDisplay = debugDisplay;
         }
     }
 }
@@ -209,16 +195,13 @@ namespace Lantedor.Platform.Windows.Controls
         }
     }
 
-    /// <summary>
-    /// Starts pre-loading of task page content.
-    /// </summary>
     public static class WorkspaceOptimizer
     {
-        public static bool IsStarted { get; private set; }
-
+        /// <summary>
+        /// Starts pre-loading of task page content; this project has no task page content to pre-load.
+        /// </summary>
         public static void Start()
         {
-            IsStarted = true;
         }
     }
 }
@@ -227,11 +210,11 @@ namespace Lantedor.Platform.Windows.Data
 {
     public static class Branding
     {
-        public static bool IgnoreFlag { get; private set; }
-
+        /// <summary>
+        /// No custom branding is drawn here, whatever the flag.
+        /// </summary>
         public static void SetIgnoreFlag(bool ignore)
         {
-            IgnoreFlag = ignore;
         }
     }
 }

@@ -254,11 +254,11 @@ namespace Lantedor.Synergis.Windows.Data.Fields
 {
     public static class FieldResourcesProvider
     {
-        public static bool IsLoaded { get; private set; }
-
+        /// <summary>
+        /// The modules here bring no field resources: there is nothing to load.
+        /// </summary>
         public static void LoadResources()
         {
-            IsLoaded = true;
         }
     }
 }
@@ -310,11 +310,8 @@ namespace Lantedor.Synergis.Windows.Data.FeatureManager
 
         public static bool IsSecurityCenterCompact => false;
 
-        public IWorkspace Workspace { get; private set; }
-
         public void Initialize(IWorkspace workspace)
         {
-            Workspace = workspace;
         }
 
         public bool IsAvailable(string[] features)
