@@ -3,11 +3,14 @@
 // Window, holding only what the workspace calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lantedor.Workspace.Interfaces.Options;
+using Lantedor.Workspace.Options;
+using Microsoft.Win32;
 
 namespace Lantedor.Windows.Controls
 {
@@ -93,7 +96,8 @@ namespace Lantedor.Windows.Controls.Options
     }
 
     /// <summary>
-    /// The options dialog: a list of the option pages the user may see.
+    /// The options dialog: a list of the option pages the user may see, and an import of an
+    /// options file.
     /// </summary>
     public class OptionsDlg : Window, IDisposable
     {
@@ -105,12 +109,17 @@ namespace Lantedor.Windows.Controls.Options
         {
             Width = 480;
             Height = 360;
-            Content = m_pages;
+
+            var import = new Button { Content = "Import..." };
+            import.Click += (sender, e) => ImportOptions();
+            var panel = new DockPanel();
+            DockPanel.SetDock(import, Dock.Bottom);
+            panel.Children.Add(import);
+            panel.Children.Add(m_pages);
+            Content = panel;
         }
 
-#pragma warning disable CS0067 // This stand-in has no import of its own, so it never raises it.
         public event EventHandler<ImportingDoneEventArgs> ImportingDone;
-#pragma warning restore CS0067
 
         /// <summary>
         /// Shows the pages named in allowedOptionNames, or every page when it is null.
@@ -156,6 +165,21 @@ namespace Lantedor.Windows.Controls.Options
         public void Dispose()
         {
             m_workspace = null;
+        }
+
+        /// <summary>
+        /// Imports the chosen options file into the workspace's options, every persistence kind,
+        /// and tells the outcome.
+        /// </summary>
+        private void ImportOptions()
+        {
+            var fileDialog = new OpenFileDialog { Filter = "Options (*.xml)|*.xml|All files (*.*)|*.*" };
+            if (fileDialog.ShowDialog(this) != true)
+                return;
+
+            var options = (OptionsCollection)m_workspace.Options;
+            var outcome = options.Import(File.ReadAllText(fileDialog.FileName), OptionsCollection.s_persistenceKinds, options, out _);
+            ImportingDone?.Invoke(this, new ImportingDoneEventArgs(outcome));
         }
     }
 }

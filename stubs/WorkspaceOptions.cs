@@ -27,8 +27,12 @@ namespace Lantedor.Workspace.Interfaces.Options
     {
         Success,
         NothingToImport,
-        ImportSucceeded,
-        ImportFailed
+        ImportFailed,
+
+        /// <summary>
+        /// The name the options dialog's users give to a successful import.
+        /// </summary>
+        ImportSucceeded = Success
     }
 
     public interface IImportOutcome
@@ -188,7 +192,10 @@ namespace Lantedor.Workspace.Options
     /// </summary>
     public abstract class OptionsCollection : IOptionsCollection, IDisposable
     {
-        private static readonly Type[] s_persistenceKinds =
+        /// <summary>
+        /// Every persistence kind, in the order options are loaded.
+        /// </summary>
+        internal static readonly Type[] s_persistenceKinds =
         {
             typeof(LocalPersistenceAttribute), typeof(MachinePersistenceAttribute), typeof(UserPersistenceAttribute)
         };
