@@ -2,7 +2,8 @@
 // the real proxy. Entities are kept by Guid and by logical id; log-on and log-off raise
 // BeforeLoggedOn, LoggedOn, LoggingOff and LoggedOff in that order; the security manager answers
 // from what was granted to it; queries complete through their callbacks; updates report the
-// SystemError they are told to fail with. The SDK certificate manager refuses every certificate.
+// SystemError they are told to fail with; launched actions are kept for their recipients, as no
+// server passes them on. The SDK certificate manager refuses every certificate.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,7 @@ using Lantedor.Sentinel.Common.DataSet.EntityQuery;
 using Lantedor.Sentinel.Common.Interfaces.License;
 using Lantedor.Sentinel.Common.Interfaces.Privileges;
 using Lantedor.Sentinel.Common.Interfaces.ReportQuery;
+using Lantedor.Sentinel.Common.Interfaces.Services;
 using Lantedor.Synergis.Common;
 using Lantedor.Synergis.Common.Config.Enumerations;
 using Lantedor.Synergis.Common.Enumerations;
@@ -19,6 +21,7 @@ using Lantedor.Synergis.Common.Interfaces.DatastoreProxy;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.Entities;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.EventArgs;
 using Lantedor.Synergis.Common.Interfaces.DatastoreProxy.Workflows;
+using Lantedor.Synergis.Routables;
 
 namespace Lantedor.Sentinel.DSProxy
 {
@@ -46,11 +49,12 @@ namespace Lantedor.Sentinel.DSProxy
     }
 
     /// <summary>
-    /// A proxy to an in-memory directory.
+    /// A proxy to an in-memory directory, and the directory's action service.
     /// </summary>
-    public class DatastoreProxy : IDatastoreProxy, ITodoRemoveFromProxy
+    public class DatastoreProxy : IDatastoreProxy, ITodoRemoveFromProxy, IActionService
     {
         private readonly EntityManager m_entityManager;
+        private readonly List<Routable> m_launchedActions = new List<Routable>();
         private readonly SecurityManager m_securityManager = new SecurityManager();
         private readonly LoginManager m_login = new LoginManager();
 
@@ -101,6 +105,19 @@ namespace Lantedor.Sentinel.DSProxy
         public bool IsAdministrator => m_login.IsLoggedOn && CurrentUserGuid == Guids.Administrator;
 
         public bool PropagateErrors { get; set; }
+
+        /// <summary>
+        /// The actions launched to the directory, each for its recipient.
+        /// </summary>
+        public IReadOnlyList<Routable> LaunchedActions => m_launchedActions;
+
+        /// <summary>
+        /// Hands the action to the directory, which keeps it for its recipient.
+        /// </summary>
+        public void LaunchAction(Routable action)
+        {
+            m_launchedActions.Add(action);
+        }
 
         /// <summary>
         /// Logs the user on; false when the directory holds no such user.

@@ -5,10 +5,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
+using Lantedor.Sentinel.Common.Interfaces.Services;
+using Lantedor.Synergis.Common.Interfaces.Services;
 using Lantedor.Synergis.Configuration.ApplicationSettings;
 using Lantedor.Workspace.Commands;
 using Lantedor.Workspace.Components;
@@ -41,13 +45,43 @@ namespace Lantedor.Workspace
     }
 
     /// <summary>
-    /// The services offered to the workspace's parts: no service of the maker's is had here.
+    /// The services offered to the workspace's parts, one per type.
     /// </summary>
     public class WorkspaceServices : IWorkspaceServices
     {
+        private readonly Dictionary<Type, Func<object>> m_services = new Dictionary<Type, Func<object>>();
+
+        /// <summary>
+        /// Keeps the service for T; it is asked for its instance each time T is asked for.
+        /// </summary>
+        public void Add<T>(Func<T> service) where T : class
+        {
+            m_services[typeof(T)] = service;
+        }
+
+        /// <summary>
+        /// The service kept for T, else null.
+        /// </summary>
         public T Get<T>() where T : class
         {
-            return null;
+            return m_services.TryGetValue(typeof(T), out Func<object> service) ? (T)service() : null;
+        }
+    }
+
+    /// <summary>
+    /// The framework's shell.
+    /// </summary>
+    public class ShellService : IShellService
+    {
+        /// <summary>
+        /// Starts the program's executable again with the command line it was started with, then
+        /// shuts the current application down.
+        /// </summary>
+        public void RestartApplication()
+        {
+            var arguments = Environment.GetCommandLineArgs().Skip(1).Select(x => "\"" + x + "\"");
+            Process.Start(Assembly.GetEntryAssembly().Location, string.Join(" ", arguments));
+            Application.Current.Shutdown();
         }
     }
 
@@ -96,7 +130,19 @@ namespace Lantedor.Workspace
 
         public ICommandManager CommandManager { get; private set; }
 
-        public IWorkspaceServices Services { get; } = new WorkspaceServices();
+        /// <summary>
+        /// Offers the shell, and the directory's action service once the workspace has a proxy.
+        /// </summary>
+        protected Workspace()
+        {
+            var services = new WorkspaceServices();
+            var shell = new ShellService();
+            services.Add<IShellService>(() => shell);
+            services.Add(() => (this as Lantedor.Epsilon.Common.Interfaces.Workspace.IWorkspace)?.Proxy as IActionService);
+            Services = services;
+        }
+
+        public IWorkspaceServices Services { get; private set; }
 
         public MonitorBase ActiveMonitor
         {
