@@ -1,7 +1,7 @@
 // Stand-in for the directory server and the maker's proxy to it: an in-memory directory. It is not
 // the real proxy. Entities are kept by Guid and by logical id; log-on and log-off raise
-// BeforeLoggedOn, LoggedOn, LoggingOff and LoggedOff in that order; the security manager answers
-// from what was granted to it; queries complete through their callbacks; updates report the
+// BeforeLoggedOn, LoggedOn, LoggingOff and LoggedOff in that order; the security manager grants
+// the logged-on administrator every privilege and answers other users from what was granted to it; queries complete through their callbacks; updates report the
 // SystemError they are told to fail with; launched actions are kept for their recipients, as no
 // server passes them on. The SDK certificate manager refuses every certificate.
 using System;
@@ -55,7 +55,7 @@ namespace Lantedor.Sentinel.DSProxy
     {
         private readonly EntityManager m_entityManager;
         private readonly List<Routable> m_launchedActions = new List<Routable>();
-        private readonly SecurityManager m_securityManager = new SecurityManager();
+        private readonly SecurityManager m_securityManager;
         private readonly LoginManager m_login = new LoginManager();
 
         public DatastoreProxy(Guid applicationGuid, ApplicationType applicationType)
@@ -63,6 +63,7 @@ namespace Lantedor.Sentinel.DSProxy
             ApplicationGuid = applicationGuid;
             ApplicationType = applicationType;
             m_entityManager = new EntityManager(this);
+            m_securityManager = new SecurityManager(this);
             m_entityManager.Add(new BOSystemConfiguration());
         }
 
@@ -297,16 +298,23 @@ namespace Lantedor.Sentinel.DSProxy
     }
 
     /// <summary>
-    /// Answers from the privileges, partitions and access levels granted to the logged-on user.
+    /// Grants every privilege to the administrator while the administrator is logged on; answers
+    /// other users from the privileges, partitions and access levels granted to the logged-on user.
     /// </summary>
     public class SecurityManager : ISecurityManager
     {
+        private readonly DatastoreProxy m_proxy;
         private readonly Dictionary<Privilege, bool> m_privileges = new Dictionary<Privilege, bool>();
         private readonly Dictionary<Privilege, HashSet<Guid>> m_partitions = new Dictionary<Privilege, HashSet<Guid>>();
         private readonly HashSet<Tuple<EntityAccessLevel, EntityType>> m_typeAccess = new HashSet<Tuple<EntityAccessLevel, EntityType>>();
         private readonly HashSet<Tuple<EntityAccessLevel, Guid>> m_entityAccess = new HashSet<Tuple<EntityAccessLevel, Guid>>();
         private readonly HashSet<ReportQueryType> m_reports = new HashSet<ReportQueryType>();
         private readonly HashSet<Tuple<Guid, ActionType>> m_actions = new HashSet<Tuple<Guid, ActionType>>();
+
+        internal SecurityManager(DatastoreProxy proxy)
+        {
+            m_proxy = proxy;
+        }
 
         /// <summary>
         /// Grants or denies a privilege; one never set is undefined.
@@ -351,7 +359,7 @@ namespace Lantedor.Sentinel.DSProxy
 
         public bool IsPrivilegeGranted(Privilege privilege)
         {
-            return m_privileges.TryGetValue(privilege, out bool granted) && granted;
+            return m_proxy.IsAdministrator || (m_privileges.TryGetValue(privilege, out bool granted) && granted);
         }
 
         public bool IsPrivilegeGranted(Privilege privilege, Guid userGuid, Guid entityGuid)
@@ -399,6 +407,9 @@ namespace Lantedor.Sentinel.DSProxy
 
         public PrivilegeInfo GetPrivilegeInfo(Privilege privilege)
         {
+            if (m_proxy.IsAdministrator)
+                return new PrivilegeInfo { IsGranted = true };
+
             bool defined = m_privileges.TryGetValue(privilege, out bool granted);
             return new PrivilegeInfo { IsGranted = granted, IsUndefined = !defined };
         }

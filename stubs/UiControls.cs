@@ -3,6 +3,7 @@
 // Window, holding only what the workspace calls.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -162,9 +163,26 @@ namespace Lantedor.Windows.Controls.Options
             }
         }
 
+        /// <summary>
+        /// Closes it for good: the workspace no longer shows it.
+        /// </summary>
         public void Dispose()
         {
             m_workspace = null;
+            Close();
+        }
+
+        /// <summary>
+        /// While it is the workspace's dialog, closing hides it, so that it can be shown again.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (m_workspace != null)
+            {
+                e.Cancel = true;
+                Hide();
+            }
         }
 
         /// <summary>

@@ -1,11 +1,12 @@
 // Stand-in for the maker's workspace command framework (commands, their context and arguments, and
-// the base command manager). It is not the real library: it holds what the workspace calls and the
-// joins its command manager relies on. WPF input stays WPF input.
+// the base command manager with the framework's own commands). It is not the real library: it holds
+// what the workspace calls and the joins its command manager relies on. WPF input stays WPF input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using Lantedor.Epsilon.Common.Interfaces.Commands;
 using Lantedor.Synergis.Common.Interfaces.Services;
 using Lantedor.Workspace.Monitors;
 using Lantedor.Workspace.Pages;
@@ -36,6 +37,46 @@ namespace Lantedor.Workspace.Commands
         int Priority { get; }
 
         CommandScope Scope { get; }
+    }
+
+    /// <summary>
+    /// A command of the framework, known by its id.
+    /// </summary>
+    public class WorkspaceCommand : IWorkspaceCommand
+    {
+        public WorkspaceCommand(Guid id, string name, CommandScope scope, bool isLocalOnly = false)
+        {
+            Id = id;
+            Name = name;
+            Scope = scope;
+            IsLocalOnly = isLocalOnly;
+        }
+
+        public Guid Id { get; private set; }
+
+        public string Name { get; private set; }
+
+        public bool IsLocalOnly { get; private set; }
+
+        public int Priority => 0;
+
+        public CommandScope Scope { get; private set; }
+    }
+
+    /// <summary>
+    /// A command whose number is typed on the scratch pad with the digit keys.
+    /// </summary>
+    public class ScratchPadCommand : WorkspaceCommand, IScratchPadCommand
+    {
+        public ScratchPadCommand(Guid id, string name, CommandScope scope)
+            : base(id, name, scope)
+        {
+        }
+
+        public bool IsInputSupported(KeyEventArgs args)
+        {
+            return (args.Key >= Key.D0 && args.Key <= Key.D9) || (args.Key >= Key.NumPad0 && args.Key <= Key.NumPad9);
+        }
     }
 
     public enum CommandScope
@@ -123,9 +164,18 @@ namespace Lantedor.Workspace.Commands
 
         public Dictionary<Guid, IWorkspaceCommand> Commands { get; } = new Dictionary<Guid, IWorkspaceCommand>();
 
+        /// <summary>
+        /// Listens to the input, and registers the framework's commands, each bound to its key.
+        /// </summary>
         public virtual void Initialize()
         {
             InputManager.Current.PreProcessInput += OnInputManagerPreProcessInput;
+
+            Register(new WorkspaceCommand(WorkspaceCommands.DisplayOptions, nameof(WorkspaceCommands.DisplayOptions), CommandScope.Desktop, true), Key.F9);
+            Register(new WorkspaceCommand(WorkspaceCommands.SortPages, nameof(WorkspaceCommands.SortPages), CommandScope.Monitor), Key.F7);
+            Register(new WorkspaceCommand(WorkspaceCommands.SelectTile, nameof(WorkspaceCommands.SelectTile), CommandScope.Tile), Key.F5);
+            Register(new ScratchPadCommand(WorkspaceCommands.DisplayEntity, nameof(WorkspaceCommands.DisplayEntity), CommandScope.Tile), Key.Enter);
+            Register(new WorkspaceCommand(WorkspaceCommands.DisplaySequence, nameof(WorkspaceCommands.DisplaySequence), CommandScope.Tile), Key.F6);
         }
 
         public void Dispose()
@@ -205,10 +255,14 @@ namespace Lantedor.Workspace.Commands
             return args.Handled || args.OriginalSource is TextBoxBase;
         }
 
+        /// <summary>
+        /// Takes the preview key-down and text input only: WPF raises the event again for the
+        /// key-down and text input that follow them.
+        /// </summary>
         protected virtual void OnInputManagerPreProcessInput(object sender, PreProcessInputEventArgs e)
         {
             var input = e.StagingItem.Input;
-            if (input is TextCompositionEventArgs text)
+            if (input.RoutedEvent == TextCompositionManager.PreviewTextInputEvent && input is TextCompositionEventArgs text)
             {
                 m_typedText += text.Text;
                 var handler = m_handlers.FirstOrDefault(x => m_typedText.EndsWith(x.Key, StringComparison.Ordinal));
@@ -218,7 +272,7 @@ namespace Lantedor.Workspace.Commands
                     handler.Value();
                 }
             }
-            else if (input is KeyEventArgs key && key.IsDown && !MustIgnoreKey(key))
+            else if (input.RoutedEvent == Keyboard.PreviewKeyDownEvent && input is KeyEventArgs key && !MustIgnoreKey(key))
             {
                 int digit = key.Key >= Key.NumPad0 && key.Key <= Key.NumPad9 ? key.Key - Key.NumPad0 : key.Key - Key.D0;
                 if (digit >= 0 && digit <= 9 && Keyboard.Modifiers == ModifierKeys.None && !key.IsRepeat)
@@ -253,6 +307,12 @@ namespace Lantedor.Workspace.Commands
 
         protected abstract ICommandThunk ExtractCommandThunk(IWorkspaceCommand command, ICommandContext context);
 
+        private void Register(IWorkspaceCommand command, Key key)
+        {
+            RegisterCommand(command);
+            BindInput(new KeyGesture(key), command.Id);
+        }
+
         /// <summary>
         /// Runs the command bound to the input with the scratch pad number.
         /// </summary>
@@ -266,14 +326,20 @@ namespace Lantedor.Workspace.Commands
             return command;
         }
 
+        /// <summary>
+        /// Executes the command on its target when the target says that it can.
+        /// </summary>
         private bool Execute(Guid commandId, ExecuteCommandEventArgs args)
         {
             if (!Commands.TryGetValue(commandId, out IWorkspaceCommand command))
                 return false;
 
             var target = ExtractCommandThunk(command, null);
-            target?.ExecuteCommand(command, args);
-            return target != null;
+            if (target == null || !EvaluateCommand(commandId, args.Parameter))
+                return false;
+
+            target.ExecuteCommand(command, args);
+            return true;
         }
 
         private void OnInputManagerInputReceived(object sender, InputEventArgs e)

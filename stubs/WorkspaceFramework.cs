@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
@@ -80,7 +79,7 @@ namespace Lantedor.Workspace
         public void RestartApplication()
         {
             var arguments = Environment.GetCommandLineArgs().Skip(1).Select(x => "\"" + x + "\"");
-            Process.Start(Assembly.GetEntryAssembly().Location, string.Join(" ", arguments));
+            Process.Start(Lantedor.Synergis.Windows.Data.Application.WpfApplication.ExecutablePath, string.Join(" ", arguments));
             Application.Current.Shutdown();
         }
     }

@@ -57,6 +57,23 @@ namespace Lantedor.Platform.Workspace.Tests
         }
 
         [Fact]
+        public void AdministratorHoldsEveryPrivilegeWhileLoggedOn()
+        {
+            var door = Guid.NewGuid();
+            Security.SetPrivilege(Privilege.ViewDoors, false);
+            m_workspace.Directory.LogOff();
+            m_workspace.Directory.LogOn(Guids.Administrator);
+
+            Assert.True(Manager.HasPrivilege(Privilege.ChangeSecurityDeskOptions));
+            Assert.True(Manager.HasPrivilege(door, Privilege.ViewDoors));
+
+            m_workspace.Directory.LogOff();
+            m_workspace.Directory.LogOn(TestWorkspace.User);
+            Assert.False(Manager.HasPrivilege(Privilege.ChangeSecurityDeskOptions));
+            Assert.False(Manager.HasPrivilege(door, Privilege.ViewDoors));
+        }
+
+        [Fact]
         public void UndefinedAnyPartitionPrivilegePassesThroughItsPartitions()
         {
             var anyPartition = Define(CustomPrivilege, PrivilegeType.AnyPartition);
