@@ -712,7 +712,7 @@ namespace Lantedor.Platform.Workspace
                 // Log extra information about the connection. (PlatformWorkspaceUsername, User GUID, Login time, etc.)
                 var logonTime = DateTime.Now;
                 GlogFile.AddExtraInformation("PlatformWorkspaceDirEndpoint", "Directory", Proxy.Login.ActualDirectoryEndpoint, "Login");
-                GlogFile.AddExtraInformation("PlatformWorkspaceDirVersion", "Directory Server", Proxy.Login.ConnectedServerId.ToString(), "Login");
+                GlogFile.AddExtraInformation("PlatformWorkspaceDirServer", "Directory Server", Proxy.Login.ConnectedServerId.ToString(), "Login");
                 GlogFile.AddExtraInformation("PlatformWorkspaceDirVersion", "Directory Version", Proxy.Login.ConnectedServerVersion?.ToString(), "Login");
                 GlogFile.AddExtraInformation("PlatformWorkspaceCredentialsKind", "Login Method", Proxy.Login.UserCredentials?.GetType().Name, "Login");
                 GlogFile.AddExtraInformation("PlatformWorkspaceUsername", "Directory Username", Proxy.EntityManager.CurrentUser?.Name + (IsAdministrator ? "*" : ""), "Login");
