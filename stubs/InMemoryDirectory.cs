@@ -1,9 +1,10 @@
 // Stand-in for the directory server and the maker's proxy to it: an in-memory directory. It is not
 // the real proxy. Entities are kept by Guid and by logical id; log-on and log-off raise
 // BeforeLoggedOn, LoggedOn, LoggingOff and LoggedOff in that order; the security manager grants
-// the logged-on administrator every privilege and answers other users from what was granted to it; queries complete through their callbacks; updates report the
-// SystemError they are told to fail with; launched actions are kept for their recipients, as no
-// server passes them on. The SDK certificate manager refuses every certificate.
+// the logged-on administrator every privilege and answers other users from what was granted to
+// it; queries complete through their callbacks; updates report the SystemError they are told to
+// fail with; launched actions are kept for their recipients, as no server passes them on. The SDK
+// certificate manager refuses every certificate.
 using System;
 using System.Collections.Generic;
 using System.Linq;

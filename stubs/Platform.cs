@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Xml.Linq;
 using Lantedor.Platform.Interfaces.ContextualActions;
 using Lantedor.Synergis.Common.Enumerations;
@@ -182,8 +181,7 @@ namespace Lantedor.Platform.Windows.Controls
     {
         public static void Show(string message, string details, string title, EmoMessageBoxImage image)
         {
-            MessageBox.Show(string.IsNullOrEmpty(details) ? message : message + Environment.NewLine + details, title,
-                MessageBoxButton.OK, EmoMessageBox.ToImage(image));
+            EmoMessageBox.Show(message, details, title, image);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Lantedor.Windows.Controls
             return Ask(Join(message, details), title, image, defaultInput);
         }
 
-        internal static MessageBoxImage ToImage(EmoMessageBoxImage image)
+        private static MessageBoxImage ToImage(EmoMessageBoxImage image)
         {
             switch (image)
             {
