@@ -776,7 +776,7 @@ namespace Lantedor.Platform.Workspace
                                 // Reading the options and showing the message box are wrapped in
                                 // this local function so they run on the workspace dispatcher
                                 // thread. The callback itself may arrive on another thread.
-                                void cb()
+                                void DecideDownload()
                                 {
                                     // Skip if any context setting overrides user actions
                                     var optionPage = Options["Security"] as Lantedor.Workspace.Options.IDependencyPropertyContainer;
@@ -819,18 +819,18 @@ namespace Lantedor.Platform.Workspace
                                     // Only Cancel counts as a denial. That covers the deny button
                                     // and the 30-second timeout, whose default input is Cancel.
                                     // Any other input allows the download.
-                                    bool defaultAnswer = result.Input == EmoMessageBoxInput.Cancel;
+                                    bool isDenied = result.Input == EmoMessageBoxInput.Cancel;
                                     // The callback runs synchronously through Dispatcher.Invoke.
                                     // The file cache manager therefore sees e.Cancel only after
                                     // the user answers or the box times out.
-                                    e.Cancel = defaultAnswer;
+                                    e.Cancel = isDenied;
 
                                     // The answer is saved only when the user ticks the optional
                                     // check box and the Security option page exists. Without the
                                     // page, the same plugin asks again next time.
                                     if (result.IsOptionalChecked && optionPage != null)
                                     {
-                                        if (defaultAnswer)
+                                        if (isDenied)
                                         {
                                             var deniedList = optionPage["DeniedTilePlugins"] as IList<Guid> ?? new List<Guid>();
                                             if (!deniedList.Contains(entityId))
@@ -857,7 +857,7 @@ namespace Lantedor.Platform.Workspace
                                     }
                                 }
 
-                                Dispatcher.Invoke(cb);
+                                Dispatcher.Invoke(DecideDownload);
                             }
                         }
 
@@ -1538,14 +1538,14 @@ namespace Lantedor.Platform.Workspace
 
             Proxy.EntityManager.BeginEntityQuery(query, OnInitialEntityQueryCompleted, null);
 
-            EntityTypeQuery query2 = new EntityTypeQuery();
+            EntityTypeQuery rolesQuery = new EntityTypeQuery();
 
             // After the connection and during the initial data retrieval, we might need the role and sms search system
-            query2.QueryTypeData.Add(EntityType.Role);
-            query2.QueryTypeData.Add(EntityType.ProximitySearchSystem);
+            rolesQuery.QueryTypeData.Add(EntityType.Role);
+            rolesQuery.QueryTypeData.Add(EntityType.ProximitySearchSystem);
 
             // Launch the thread to query the server and find all the instances of those two entity types
-            Proxy.EntityManager.BeginEntityQuery(query2, OnRolesQueryCompleted, null);
+            Proxy.EntityManager.BeginEntityQuery(rolesQuery, OnRolesQueryCompleted, null);
 
             // Prefetch the standard entities in the background
             ThreadPool.QueueUserWorkItem(c =>
@@ -2026,7 +2026,7 @@ namespace Lantedor.Platform.Workspace
         /// <returns>True if the logon endpoint is tunneled.</returns>
         private bool LogonEndpointIsTunneled()
         {
-            bool secureConnection = false;
+            bool tunneledEndpoint = false;
 
             // Only Config applications read the tunneled flag from the command line. Every other
             // type reports false.
@@ -2036,12 +2036,12 @@ namespace Lantedor.Platform.Workspace
                 {
                     if (arguments.TunneledEndpoint.HasValue)
                     {
-                        secureConnection = arguments.TunneledEndpoint.Value;
+                        tunneledEndpoint = arguments.TunneledEndpoint.Value;
                     }
                 }
             }
 
-            return secureConnection;
+            return tunneledEndpoint;
         }
 
         /// <summary>

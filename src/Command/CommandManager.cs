@@ -449,10 +449,10 @@ namespace Lantedor.Platform.Workspace.Command
                     // the remote station with auto-repeat.
                     if (!isRepeatedKey)
                     {
-                        var synergisWorkspace = Workspace as IWorkspace;
+                        var epsilonWorkspace = Workspace as IWorkspace;
                         // Without the remote-task privilege nothing is sent. The context switches
                         // to local, so later commands run on this station.
-                        if (synergisWorkspace != null && synergisWorkspace.Privileges.HasPrivilege(Privilege.RemoteSecurityDeskTask))
+                        if (epsilonWorkspace != null && epsilonWorkspace.Privileges.HasPrivilege(Privilege.RemoteSecurityDeskTask))
                         {
                             var workspaceParam = new ExecuteCommandEventArgs(ScratchPad, args);
                             SendRemoteCommand(command, workspaceParam);
