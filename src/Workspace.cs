@@ -543,8 +543,6 @@ namespace Lantedor.Platform.Workspace
                 // If an error occurs, Cancel will be set to true by LogOff method
                 e.Cancel = !Proxy.LogOff();
             }
-
-            return;
         }
 
         /// <summary>
@@ -846,7 +844,7 @@ namespace Lantedor.Platform.Workspace
                                         else
                                         {
                                             var allowedList = optionPage["AllowedTilePlugins"] as IList<Guid> ?? new List<Guid>();
-                                            if (!allowedList.Contains(e.EntityId))
+                                            if (!allowedList.Contains(entityId))
                                             {
                                                 allowedList.Add(entityId);
                                                 // A new list is assigned for the same reason as the
@@ -1043,7 +1041,7 @@ namespace Lantedor.Platform.Workspace
         {
             if (command.Id == WorkspaceCommands.DisplayOptions)
             {
-                DisplayOptionsDialog(args.Parameter is string ? (string)args.Parameter : string.Empty);
+                DisplayOptionsDialog(args.Parameter as string ?? string.Empty);
                 args.Handled = true;
             }
 
@@ -1308,8 +1306,7 @@ namespace Lantedor.Platform.Workspace
                 // configuration, unparsable text results in Guid.Empty.
                 if (!String.IsNullOrEmpty(applicationId))
                 {
-                    var guid = GenerateApplicationIdentifier(applicationId);
-                    ApplicationGuid = guid;
+                    ApplicationGuid = GenerateApplicationIdentifier(applicationId);
                 }
             }
         }
@@ -1970,8 +1967,6 @@ namespace Lantedor.Platform.Workspace
                 {
                     // This is a normal situation when the server assembly is not loaded. Whithout the server assembly,
                     // the server can't provide its features and is simply not running.
-                    _ = TestMode;
-
                     gNetServerConnection = new ServiceHost();
                 }
             }
@@ -2163,7 +2158,7 @@ namespace Lantedor.Platform.Workspace
             {
                 // Only a log-off that follows a logon, and has no LoggingOff before it, is
                 // reported as a failure.
-                if (m_crashOnLogoff == true)
+                if (m_crashOnLogoff)
                 {
                     InvokeProxyCommunicationFailed();
                 }

@@ -459,8 +459,8 @@ namespace Lantedor.Platform.Workspace.Command
                         }
                         else
                         {
-                            // This switch is permanent for the session in the code shown; nothing
-                            // here sets IsLocal back to false.
+                            // This switch lasts for the session: nothing here sets IsLocal back
+                            // to false.
                             m_context.IsLocal = true;
                         }
                     }

@@ -82,8 +82,6 @@ namespace Lantedor.Platform.Workspace.Monitors
         /// </summary>
         public override void CleanupPages()
         {
-            var activePage = ActivePage;
-
             try
             {
                 // These flags mark the bulk close so the base class can react differently while
@@ -102,8 +100,6 @@ namespace Lantedor.Platform.Workspace.Monitors
                         epsilonPage.Close(true);
                     }
                 }
-
-                activePage = ActivePage;
             }
             finally
             {

@@ -187,7 +187,7 @@ namespace Lantedor.Platform.Workspace.Options {
             var logger = new StringBuilder();
             // Stays Empty when nothing was imported or importing is disabled; it becomes Success
             // only once at least one extension has been deserialized.
-            var outcome = (IImportOutcome)ImportOutcome.Empty();
+            IImportOutcome outcome = ImportOutcome.Empty();
             var stopwatch = new Stopwatch();
 
             var xmlReaderSettings = new XmlReaderSettings();
